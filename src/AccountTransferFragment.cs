@@ -1,0 +1,306 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Support.Design.Widget;
+using Android.Support.V4.App;
+using Android.Views;
+using Android.Widget;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Threading.Tasks;
+using ZXing.Mobile;
+
+namespace blockchain
+{
+    [Activity(Label = "@string/accountTransfer")]
+    public class AccountTransferFragment : Android.Support.V4.App.Fragment
+    {
+        private const int VALIDATE_PIN = 3;
+        private const int SCAN_ACCOUNT_NO = 4;
+
+        Android.Widget.EditText txtFromAccountNo;
+        Android.Widget.EditText txtToAccountNo;
+        Android.Widget.EditText txtTransferAmount;
+        Android.Widget.EditText txtBalanceNQT;
+
+        private string _ClearText_Pin = "";
+        private string _ClearText_SecretPhrase = "";
+        private string _ClearText_AcctNo = "";
+        private string _Caller = "";
+        private string _RecipientPublicKey = "";
+ 
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            // This method inflates the layout defined in accounttransfer.xml
+            // The ScrollView is the root view of the layout
+            RetainInstance = true;
+
+            // Initialize the scanner first so it can track the current context
+            MobileBarcodeScanner.Initialize(Activity.Application);
+            _ClearText_AcctNo = Arguments.GetString("accountNo");
+            _ClearText_Pin = (Arguments.GetString("pin") == null) ? "" : Arguments.GetString("pin");
+            _Caller = (Arguments.GetString("caller") == null) ? "" : Arguments.GetString("caller");
+            _ClearText_SecretPhrase = (Arguments.GetString("secretPhrase") == null) ? "" : Arguments.GetString("secretPhrase");
+
+            ScrollView view = inflater.Inflate(Resource.Layout.accounttransfer, container, false).JavaCast<ScrollView>();
+            setupView(view);
+            return view;
+
+
+        }
+
+
+        void setupView(ScrollView v)
+        {
+            txtFromAccountNo = v.FindViewById<Android.Widget.EditText>(Resource.Id.txtFromAccountNo);
+            txtBalanceNQT = v.FindViewById<Android.Widget.EditText>(Resource.Id.txtBalanceNQT);
+            txtToAccountNo = v.FindViewById<Android.Widget.EditText>(Resource.Id.txtToAccountNo);
+            txtTransferAmount = v.FindViewById<Android.Widget.EditText>(Resource.Id.txtTransferAmount);
+            txtFromAccountNo.Text = _ClearText_AcctNo;
+
+            v.FindViewById<FloatingActionButton>(Resource.Id.btn_transfer).Click += btn_Submit_Click;
+            v.FindViewById<Button>(Resource.Id.btnScanQr).Click += btn_ScanQR_Click;
+            Task.Run(async () => {
+                //Acquire balance with a service task
+                await GetAccountBalance();
+
+            });
+
+        }
+
+        private async Task GetAccountBalance()
+        {
+            try
+            {
+                money oMoney = new money();
+
+                accountDTO obj = (accountDTO)await oMoney.getBalance(_ClearText_AcctNo);
+                string balance = displayHelper.nqtToUnit(obj.balanceNQT);
+                Activity.RunOnUiThread(() =>
+                {
+                    txtBalanceNQT.Text = balance;
+                });
+            }
+            catch (Exception)
+            {
+
+                txtBalanceNQT.Text = "0";
+                displayMsg(Resources.GetText(Resource.String.transferBalanceWarning));
+            }
+
+        }
+
+
+        private async Task<string> IsValidAccount(string accountNo)
+        {
+            accountDTO account = new accountDTO();
+            try
+            {
+                money oMoney = new money();
+                account = (accountDTO)await oMoney.getBalance(accountNo);
+                if (account.accountRS == "Error")
+                {
+                    return "False";
+                }
+            }
+            catch (Exception)
+            {
+
+                return "False";
+            }
+
+
+            return account.publicKey;
+        }
+        private async void btn_ScanQR_Click(object sender, EventArgs e)
+        {
+
+            try
+            {
+                var scanner = new MobileBarcodeScanner();
+
+                var result = await scanner.Scan();
+
+                if (result != null)
+                    txtToAccountNo.Text = result.Text;
+            }
+            catch (Exception)
+            {
+                displayMsg(Resources.GetText(Resource.String.ViewError___Unable_to_scan_qrcode__le_));
+            }
+
+        }
+        private async void btn_Submit_Click(object sender, EventArgs e)
+        {
+            if (txtToAccountNo.Text.Trim() == "")
+            {
+
+                Toast toast = Toast.MakeText(Context, Resources.GetText(Resource.String.transferAcctXferAcctNoReq), ToastLength.Long);
+                toast.SetGravity(Android.Views.GravityFlags.Top, 0, 0);
+                toast.Show();
+                return;
+            }
+
+            if (txtToAccountNo.Text.Trim() == txtFromAccountNo.Text.Trim())
+            {
+                Toast toast = Toast.MakeText(Context, Resources.GetText(Resource.String.transferXferAcctNoError), ToastLength.Long);
+                toast.SetGravity(Android.Views.GravityFlags.Top, 0, 0);
+                toast.Show();
+                return;
+            }
+
+            if (txtTransferAmount.Text.Trim() == "")
+            {
+                Toast toast = Toast.MakeText(Context, Resources.GetText(Resource.String.transferAcctInvalidAmount), ToastLength.Long);
+                toast.SetGravity(Android.Views.GravityFlags.Top, 0, 0);
+                toast.Show();
+                return;
+            }
+            double dTryParse = 0.0;
+            if (!Double.TryParse(txtTransferAmount.Text, out dTryParse))
+            {
+                Toast toast = Toast.MakeText(Context, Resources.GetText(Resource.String.transferAcctInvalidAmount), ToastLength.Long);
+                toast.SetGravity(Android.Views.GravityFlags.Top, 0, 0);
+                toast.Show();
+                return;
+            }
+
+
+            if (dTryParse > Convert.ToDouble(txtBalanceNQT.Text))
+            {
+                Toast toast = Toast.MakeText(Context, Resources.GetText(Resource.String.transferInsufficientAmount), ToastLength.Long);
+                toast.SetGravity(Android.Views.GravityFlags.Top, 0, 0);
+                toast.Show();
+                return;
+            }
+
+            string sRes = await IsValidAccount(txtToAccountNo.Text);
+
+            if (sRes == "False")
+            {
+                return;
+            }
+            _RecipientPublicKey = sRes;
+
+            Android.App.AlertDialog.Builder oDialog = new Android.App.AlertDialog.Builder(Context);
+            oDialog.SetMessage(Resources.GetText(Resource.String.transferAcctConfirmMsg));
+            oDialog.SetPositiveButton(Resources.GetText(Resource.String.dialogYesButton), (c, ev) =>
+            {
+                Intent oIntent = new Intent(Context, typeof(KeypadActivity));
+                oIntent.PutExtra("action", "validatepin");
+                oIntent.PutExtra("caller", "AccountTransferFragment");
+                StartActivityForResult(oIntent, VALIDATE_PIN);
+
+            });
+
+            oDialog.SetNegativeButton(Resources.GetText(Resource.String.dialogNoButton), (c, ev) => { });
+
+            Dialog oDialog1 = oDialog.Create();
+            oDialog1.Show();
+
+
+        }
+
+        void DisplayTransfer(sendMoneyDTO o)
+        {
+
+            displayMsg(base.Resources.GetText(Resource.String.transferCompleteMsg1) + " " + o.transactionJson.recipientRS + base.Resources.GetText(Resource.String.transferCompleteMsg2));
+            txtToAccountNo.Text = "";
+            txtTransferAmount.Text = "";
+            if (o.transactionJson != null)
+            {
+                Intent intent = new Intent(Context, typeof(TransactionDetailActivity));
+                intent.PutExtra("transaction", o.transactionJson.transaction);
+                intent.PutExtra("senderRS", o.transactionJson.senderRS);
+                intent.PutExtra("recipientRS", o.transactionJson.recipientRS);
+                intent.PutExtra("amountNQT", o.transactionJson.amountNQT);
+                intent.PutExtra("decimals", setting.default_decimal);
+                intent.PutExtra("assetName", setting.default_currency);
+                intent.PutExtra("feeNQT", o.transactionJson.feeNQT);
+                intent.PutExtra("senderPublicKey", o.transactionJson.senderPublicKey);
+                intent.PutExtra("timestamp", o.transactionJson.timestamp.ToString());
+                intent.PutExtra("blockTimestamp", "Pending update");
+                StartActivity(intent);
+            }
+        }
+
+        private async Task<sendMoneyDTO> MakeTransfer(string toPublicKey, string toAccountNo, string fee, string toAmount, string secretPhrase)
+        {
+            money oMoney = new money();
+            accountDTO oAccountDTO = new accountDTO();
+             
+            sendMoneyDTO oResult = new sendMoneyDTO();
+            try
+            {
+                 
+                oAccountDTO = (accountDTO)await oMoney.getAccount(toAccountNo);
+            }
+            catch (Exception)
+            {
+
+                oResult.errorDescription = Resources.GetText(Resource.String.transferRecipientAcctNoVerifyError);
+                return oResult;
+            }
+
+             
+
+            try
+            {
+                 oResult = await oMoney.transfer(toPublicKey, toAccountNo, fee, toAmount, secretPhrase);
+            }
+            catch (Exception)
+            {
+                oResult.errorDescription = Resources.GetText(Resource.String.transferInvalidAcctNo);
+
+            }
+
+
+            return oResult;
+        }
+
+
+        public async override void OnActivityResult(int requestCode, int resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+
+            // Check which request we're responding to
+            if ((requestCode == VALIDATE_PIN) && (resultCode == -1))
+            {
+                if ((data.GetStringExtra("pin") == _ClearText_Pin))
+                {
+                    sendMoneyDTO oResult = await MakeTransfer(_RecipientPublicKey,txtToAccountNo.Text.Trim(), setting.transfer_fees, txtTransferAmount.Text.Trim(), _ClearText_SecretPhrase);
+
+                    if (!String.IsNullOrEmpty(((sendMoneyDTO)oResult).errorDescription))
+                    {
+                        displayMsg(oResult.errorDescription);
+                        return;
+                    }
+                    DisplayTransfer(oResult);
+                }
+                else
+                {
+                    return;
+                }
+
+            }
+
+            if ((requestCode == SCAN_ACCOUNT_NO) && (resultCode == -1))
+            {
+                string accountNo = data.GetStringExtra("accountNo");
+
+                txtToAccountNo.Text = accountNo;
+
+            }
+        }
+
+        private void displayMsg(string message)
+        {
+            Toast toast = Toast.MakeText(Context, message, ToastLength.Long);
+            toast.SetGravity(Android.Views.GravityFlags.Top, 0, 0);
+            toast.Show();
+        }
+
+    }
+}
