@@ -8,19 +8,9 @@ using Android.Widget;
 using Android.Views;
 using Android.Content;
 using Android.Support.Design.Widget;
-using Android.Support.V7.App;
 using Android.Support.V4.App;
-using Android.Text.Method;
-using Android.Graphics;
-using Android.Views.Animations;
 using Newtonsoft.Json;
-using Android.Text;
 
-using blockchain.db;
-using blockchain.audit.auditTrail;
-using blockchain.wallet.UI.phphelper;
-using blockchain.onLineTransaction;
-using blockchain.wallet.UI.data;
 
 namespace blockchain
 {

@@ -1,6 +1,5 @@
 using System;
 using Android.App;
-using Android.Graphics;
 using Android.OS;
 using Android.Runtime;
 using Android.Support.V4.App;

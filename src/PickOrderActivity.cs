@@ -4,10 +4,7 @@ using Android.App;
 using Android.Widget;
 using Android.Content;
 using Android.Views;
-using Android.Text;
 
-using blockchain.db;
-using blockchain.audit.auditTrail;
 using Android.Support.V7.Widget;
 using System.Threading.Tasks;
 

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using Android.Widget;
 using Android.Views;
-using Android.Net;
 using Newtonsoft.Json;
 using Android.OS;
 using Android.Content;
-using Android.Text;
 using Android.Support.V4.App;
-using brivitec.engine;
-using brivitec.API;
 using Android.App;
 using System.Threading.Tasks;
 

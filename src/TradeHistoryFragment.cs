@@ -10,10 +10,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Newtonsoft.Json;
-using Java.Net;
-using Java.IO;
 using System.Threading.Tasks;
-using Android.Graphics;
 
 namespace blockchain
 {

@@ -2,9 +2,7 @@ using System;
 using Android.Widget;
 using Android.Views;
 using Android.Content;
-using Java.Lang;
 
-using blockchain.db;
 
 namespace blockchain
 {
