@@ -192,6 +192,7 @@ namespace blockchain
 				{
 					return;
 				}
+				position = position - 1;
 				viewHolder.BoundString = values[position].order;
 
 				if(values[position].type =="ask")
@@ -253,7 +254,7 @@ namespace blockchain
 
 			public override int ItemCount
 			{
-				get { return values.Length; }
+				get { return values.Length + 1; }
 			}
 
 			public class ViewHolder : RecyclerView.ViewHolder

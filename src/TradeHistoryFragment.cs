@@ -150,7 +150,7 @@ namespace blockchain
                 trans.BuyerAccountRS.Text = (String)parent.GetText(Resource.String.buyer_account_rs) + " : " + values[position].buyerRS;
                 trans.SellerAccountRS.Text = (String)parent.GetText(Resource.String.seller_account_rs) + " : " + values[position].sellerRS;
                 trans.Quantity.Text = (String)parent.GetText(Resource.String.quantity) + " : " + displayHelper.qntToUnit(values[position].quantityQNT, values[position].decimals);
-                trans.PriceNQT.Text = (String)parent.GetText(Resource.String.unitPrice) + " : " + displayHelper.qntToUnit(values[position].priceNQT, values[position].decimals);
+                trans.PriceNQT.Text = (String)parent.GetText(Resource.String.unitPrice) + " : " + displayHelper.UnitToPrice(values[position].priceNQT, values[position].decimals);
                 trans.TotalAmt.Text = (String)parent.GetText(Resource.String.totalPrice) + " : " + displayHelper.nqtToUnit((Convert.ToInt64(values[position].priceNQT) * Convert.ToInt64(values[position].quantityQNT)).ToString());  
 
             }
