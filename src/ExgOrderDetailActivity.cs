@@ -27,19 +27,8 @@ namespace blockchain
             FindViewById<TextView>(Resource.Id.txtPrice).Text = (priceNQT == "") ? "" : displayHelper.UnitToPrice(priceNQT, decimals);
             FindViewById<TextView>(Resource.Id.txtFee).Text = (feeNQT == "") ? "" : displayHelper.nqtToUnit(feeNQT);
             FindViewById<TextView>(Resource.Id.txtSenderPublicKey).Text = Intent.GetStringExtra("senderPublicKey") ?? "";
-            FindViewById<TextView>(Resource.Id.txtTimestamp).Text = toDate(Intent.GetStringExtra("timestamp"));
-            FindViewById<TextView>(Resource.Id.txtBlockTimestamp).Text = toDate(Intent.GetStringExtra("blockTimestamp"));
-        }
-
-        // a timestamp is shown as a date, a text such as "Pending" as it is
-        private static string toDate(string timestamp)
-        {
-            long seconds;
-            if (long.TryParse(timestamp, out seconds))
-            {
-                return displayHelper.unixToDate(timestamp);
-            }
-            return timestamp ?? "";
+            FindViewById<TextView>(Resource.Id.txtTimestamp).Text = displayHelper.timestampToDate(Intent.GetStringExtra("timestamp"));
+            FindViewById<TextView>(Resource.Id.txtBlockTimestamp).Text = displayHelper.timestampToDate(Intent.GetStringExtra("blockTimestamp"));
         }
     }
 }

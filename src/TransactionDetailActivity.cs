@@ -26,24 +26,13 @@ namespace blockchain
             FindViewById<TextView>(Resource.Id.txtQuantity).Text = (quantity == "") ? "" : displayHelper.qntToUnit(quantity, decimals);
             FindViewById<TextView>(Resource.Id.txtFee).Text = nqtToUnit(Intent.GetStringExtra("feeNQT"));
             FindViewById<TextView>(Resource.Id.txtSenderPublicKey).Text = Intent.GetStringExtra("senderPublicKey") ?? "";
-            FindViewById<TextView>(Resource.Id.txtTimestamp).Text = toDate(Intent.GetStringExtra("timestamp"));
-            FindViewById<TextView>(Resource.Id.txtBlockTimestamp).Text = toDate(Intent.GetStringExtra("blockTimestamp"));
+            FindViewById<TextView>(Resource.Id.txtTimestamp).Text = displayHelper.timestampToDate(Intent.GetStringExtra("timestamp"));
+            FindViewById<TextView>(Resource.Id.txtBlockTimestamp).Text = displayHelper.timestampToDate(Intent.GetStringExtra("blockTimestamp"));
         }
 
         private static string nqtToUnit(string nqt)
         {
             return string.IsNullOrEmpty(nqt) ? "" : displayHelper.nqtToUnit(nqt);
-        }
-
-        // a timestamp is shown as a date, a text such as "Pending" as it is
-        private static string toDate(string timestamp)
-        {
-            long seconds;
-            if (long.TryParse(timestamp, out seconds))
-            {
-                return displayHelper.unixToDate(timestamp);
-            }
-            return timestamp ?? "";
         }
     }
 }

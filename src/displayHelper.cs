@@ -67,6 +67,14 @@ namespace blockchain
             return string.Format("{0:dd/MM/yyyy HH:mm:ss}", date);
         }
 
+        public static String timestampToDate(String timestamp) //a timestamp as a date, a text such as "Pending" as it is
+        {
+            long seconds;
+            if (long.TryParse(timestamp, out seconds))
+                return unixToDate(timestamp);
+            return timestamp ?? "";
+        }
+
         private static Random rnd = new Random();
 
         public static int GetTranType(String type, String subtype)
