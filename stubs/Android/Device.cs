@@ -17,6 +17,9 @@ namespace Android
 {
     public sealed class Device : IDisposable
     {
+        // Dialog buttons by name; which = -1 - index.
+        static readonly string[] ButtonNames = { "positive", "negative", "neutral" };
+
         public Device(string dataDir)
         {
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
@@ -94,7 +97,7 @@ namespace Android
         {
             WaitIdle();
             var dialog = Droid.Dialog ?? throw new ArgumentException("no dialog is open");
-            int which = Array.IndexOf(new[] { "positive", "negative", "neutral" }, button) is int i && i >= 0 ? -1 - i : throw new ArgumentException("no button " + button);
+            int which = Array.IndexOf(ButtonNames, button) is int i && i >= 0 ? -1 - i : throw new ArgumentException("no button " + button);
             if (!dialog.Buttons.ContainsKey(which)) throw new ArgumentException("the dialog has no " + button + " button");
             Run(() => dialog.Press(which));
         }
@@ -127,7 +130,7 @@ namespace Android
             screen.AppendLine(activity == null ? "[no activity]" : "[" + activity.GetType().Name + "]");
             if (activity?.Content != null) Print(screen, activity.Content);
             if (Droid.Dialog != null)
-                screen.AppendLine("dialog: " + Droid.Dialog.Message + string.Concat(Droid.Dialog.Buttons.Select(b => " [" + new[] { "positive", "negative", "neutral" }[-1 - b.Key] + ": " + b.Value.text + "]")));
+                screen.AppendLine("dialog: " + Droid.Dialog.Message + string.Concat(Droid.Dialog.Buttons.Select(b => " [" + ButtonNames[-1 - b.Key] + ": " + b.Value.text + "]")));
             lock (Droid.Toasts)
             {
                 foreach (var toast in Droid.Toasts) screen.AppendLine("toast: " + toast);
