@@ -247,12 +247,13 @@ namespace Android.Widget
             SetSelection(0);
         }
 
-        // As Android's next layout pass does, a new selection posts one ItemSelected.
+        // A new selection raises one ItemSelected before the caller goes on, as on a phone, where Android's
+        // next layout pass reports it before any network answer can come back.
         public void SetSelection(int position)
         {
             if (position < 0 || position >= (Adapter?.Count ?? 0) || position == SelectedItemPosition) return;
             SelectedItemPosition = position;
-            Droid.Loop.Enqueue(() => SelectItem(position));
+            SelectItem(position);
         }
     }
 

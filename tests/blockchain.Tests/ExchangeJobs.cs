@@ -15,8 +15,11 @@ namespace blockchain.Tests
         {
             using var w = Linked();
             w.Device.Click("btnBuyOrder");
-            w.Device.Click("btn_ViewPrices");
             string s = w.Screen();
+            Assert.Contains("balanceNQT EditText \"10000\"", s); // her NXT, not her VOON
+            Assert.Contains("price EditText \"1.5\"", s);        // the best VOON ask
+            w.Device.Click("btn_ViewPrices");
+            s = w.Screen();
             Assert.Contains("[PickOrderActivity]", s);
             Assert.Contains("[0] " + Maker + " | 1000 | 1.5 | 1500", s);
             Assert.Contains("[1] " + Maker + " | 500 | 2 | 1000", s);
@@ -45,8 +48,11 @@ namespace blockchain.Tests
         {
             using var w = Linked();
             w.Device.Click("btnSellOrder");
-            w.Device.Click("btn_ViewBuyOrder");
             string s = w.Screen();
+            Assert.Contains("editTextBalanceNQT EditText \"10000\"", s);
+            Assert.Contains("editPrice EditText \"1\"", s); // the best VOON bid
+            w.Device.Click("btn_ViewBuyOrder");
+            s = w.Screen();
             Assert.Contains("[0] " + Maker + " | 1000 | 1 | 1000", s);
             Assert.Contains("[1] " + Maker + " | 500 | 0.8 | 400", s);
             w.Device.Click("activequestionslist", 1);
