@@ -102,9 +102,10 @@ namespace blockchain
 
 		private void CalculateTotal()
 		{
-			if (txtPrice.Text.Trim() != "" && txtQuantity.Text.Trim() != "")
+			double price, quantity;
+			if (double.TryParse(txtPrice.Text, out price) && double.TryParse(txtQuantity.Text, out quantity))
 			{
-				Double dmount = Convert.ToDouble(txtPrice.Text) * Convert.ToDouble(txtQuantity.Text);
+				Double dmount = price * quantity;
 				txtTotalAmount.Text = dmount.ToString();
 			}
 		}
@@ -327,6 +328,11 @@ namespace blockchain
 			if (requestCode == VALIDATE_PIN && resultCode == (int)Result.Ok) {
 				if (data.GetStringExtra("pin") == _ClearText_Pin)
 				{
+					if (spinnerAssetType.SelectedItem == null) //no asset to trade
+					{
+						displayMsg(Resources.GetText(Resource.String.processError));
+						return;
+					}
 					BidOrderTransactionDTO bidOrderdto = await PlaceBidOrder(_assetBalance[spinnerAssetType.SelectedItem.ToString()].asset, txtQuantity.Text, txtPrice.Text, _assetBalance[spinnerAssetType.SelectedItem.ToString()].decimals.ToString(),_ClearText_SecretPhrase);
 					if (!String.IsNullOrEmpty(bidOrderdto.errorDescription))
 					{

@@ -97,11 +97,12 @@ namespace blockchain
 
         private void CalculateTotal()
         {
-            if (txtPrice.Text.Trim() != "" && txtQuantity.Text.Trim() != "")
+            double price, quantity;
+            if (double.TryParse(txtPrice.Text, out price) && double.TryParse(txtQuantity.Text, out quantity))
             {
-                double result = Convert.ToDouble(txtPrice.Text)
+                double result = price
                                   *
-                                  Convert.ToDouble(txtQuantity.Text);
+                                  quantity;
                 txtTotalAmount.Text = result.ToString();
             }
         }
@@ -325,6 +326,11 @@ namespace blockchain
             {
                 if (data.GetStringExtra("pin") == _ClearText_Pin)
                 {
+                    if (spinnerAssetType.SelectedItem == null) //no asset to trade
+                    {
+                        displayMsg(Resources.GetText(Resource.String.errProcessing));
+                        return;
+                    }
                     string assetNumber = _assetBalance[spinnerAssetType.SelectedItem.ToString()].asset;
                     string decimals = _assetBalance[spinnerAssetType.SelectedItem.ToString()].decimals.ToString();
                     AskOrderTransactionDTO transferDTO = await PlaceAskOrder(assetNumber, txtQuantity.Text, txtPrice.Text,decimals.ToString(), _ClearText_SecretPhrase);

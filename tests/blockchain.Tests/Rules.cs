@@ -115,6 +115,8 @@ namespace blockchain.Tests
         [InlineData("btnBuyOrder", "price", "", "fab", "Please enter a valid price")]
         [InlineData("btnSellOrder", "editTextQuantity", "", "btn_Submit", "Please enter a valid quantity")]
         [InlineData("btnSellOrder", "editPrice", "", "btn_Submit", "Please enter a valid price")]
+        [InlineData("btnBuyOrder", "quantity", "abc", "fab", "Please enter a valid quantity")] // the total is left as it was
+        [InlineData("btnSellOrder", "editPrice", "x1", "btn_Submit", "Please enter a valid price")]
         public async Task OrderChecks_BeforeSending(string screen, string field, string value, string submit, string toast)
         {
             using var w = Linked();
@@ -125,6 +127,26 @@ namespace blockchain.Tests
             Assert.Contains("toast: " + toast, s);
             Assert.DoesNotContain("dialog:", s);
             Assert.Empty((await new money().getAccountOpenOrder(Alice)).openOrders);
+        }
+
+        // an account that holds no asset: the order is refused once the PIN is given
+        [Theory]
+        [InlineData("btnBuyOrder", "fab", "The buy order could not be placed")]
+        [InlineData("btnSellOrder", "btn_Submit", "The sell order could not be placed")]
+        public async Task OrderChecks_NoAssetToTrade(string screen, string submit, string toast)
+        {
+            const string phrase = "a fresh account that holds no asset of any kind yet";
+            using var w = new Wallet();
+            w.Launch();
+            w.SetupPin(Pin, Pin);
+            w.Link((await new money().getAccountId(phrase)).accountRS, phrase);
+            w.Device.Click("btn_LinkAccountSave");
+            w.Device.Click(screen);
+            w.Device.Click(submit);
+            w.ConfirmWithPin();
+            string s = w.Screen();
+            Assert.Contains("[MainActivity]", s);
+            Assert.Contains("toast: " + toast, s);
         }
     }
 }
