@@ -85,9 +85,11 @@ namespace blockchain
             }
             catch (Exception)
             {
-
-                txtBalanceNQT.Text = "0";
-                displayMsg(Resources.GetText(Resource.String.transferBalanceWarning));
+                Activity.RunOnUiThread(() =>
+                {
+                    txtBalanceNQT.Text = "0";
+                    displayMsg(Resources.GetText(Resource.String.transferBalanceWarning));
+                });
             }
 
         }
@@ -168,7 +170,9 @@ namespace blockchain
             }
 
 
-            if (dTryParse > Convert.ToDouble(txtBalanceNQT.Text))
+            double balance = 0;
+            double.TryParse(txtBalanceNQT.Text, out balance);
+            if (dTryParse > balance)
             {
                 Toast toast = Toast.MakeText(Context, Resources.GetText(Resource.String.transferInsufficientAmount), ToastLength.Long);
                 toast.SetGravity(Android.Views.GravityFlags.Top, 0, 0);
@@ -180,6 +184,7 @@ namespace blockchain
 
             if (sRes == "False")
             {
+                displayMsg(Resources.GetText(Resource.String.transferRecipientAcctNoVerifyError));
                 return;
             }
             _RecipientPublicKey = sRes;
@@ -206,7 +211,7 @@ namespace blockchain
         void DisplayTransfer(sendMoneyDTO o)
         {
 
-            displayMsg(base.Resources.GetText(Resource.String.transferCompleteMsg1) + " " + o.transactionJson.recipientRS + base.Resources.GetText(Resource.String.transferCompleteMsg2));
+            displayMsg(base.Resources.GetText(Resource.String.transferCompleteMsg1) + " " + o.transactionJson?.recipientRS + base.Resources.GetText(Resource.String.transferCompleteMsg2));
             txtToAccountNo.Text = "";
             txtTransferAmount.Text = "";
             if (o.transactionJson != null)

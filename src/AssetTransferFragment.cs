@@ -210,7 +210,9 @@ namespace blockchain
             }
 
 
-            if (dTryParse > Convert.ToDouble(txtBalanceNQT.Text))
+            double balance = 0;
+            double.TryParse(txtBalanceNQT.Text, out balance);
+            if (dTryParse > balance)
             {
                 Toast toast = Toast.MakeText(Context, Resources.GetText(Resource.String.transferInsufficientAmount), ToastLength.Long);
                 toast.SetGravity(Android.Views.GravityFlags.Top, 0, 0);
@@ -222,6 +224,7 @@ namespace blockchain
 
             if (sRes == "False")
             {
+                displayMsg(Resources.GetText(Resource.String.transferRecipientAcctNoVerifyError));
                 return;
             }
             _RecipientPublicKey = sRes;
@@ -248,7 +251,7 @@ namespace blockchain
         void DisplayTransfer(sendMoneyDTO o)
         {
 
-            displayMsg(base.Resources.GetText(Resource.String.transferCompleteMsg1) + " " + o.transactionJson.recipientRS + " " + base.Resources.GetText(Resource.String.transferCompleteMsg2));
+            displayMsg(base.Resources.GetText(Resource.String.transferCompleteMsg1) + " " + o.transactionJson?.recipientRS + " " + base.Resources.GetText(Resource.String.transferCompleteMsg2));
             txtToAccountNo.Text = "";
             txtTransferAmount.Text = "";
             if (o.transactionJson != null)
@@ -273,7 +276,7 @@ namespace blockchain
         void DisplayTransfer(TransferAssetResult o, string assetName)
         {
 
-            displayMsg(base.Resources.GetText(Resource.String.transferCompleteMsg1) + " " + o.transactionJSON.recipientRS + " " + base.Resources.GetText(Resource.String.transferCompleteMsg2));
+            displayMsg(base.Resources.GetText(Resource.String.transferCompleteMsg1) + " " + o.transactionJSON?.recipientRS + " " + base.Resources.GetText(Resource.String.transferCompleteMsg2));
             txtToAccountNo.Text = "";
             txtTransferAmount.Text = "";
             if (o.transactionJSON != null)

@@ -166,6 +166,7 @@ namespace blockchain
             String clearPublicKey = await IsValidAccount(txtToAccountNo.Text);
             if (clearPublicKey == "False")
             {
+                displayMsg(Resources.GetText(Resource.String.recipt_not_exit));
                 return;
             }
 
@@ -193,7 +194,7 @@ namespace blockchain
         }
         private void DisplayTransfer(sendMoneyDTO o)
         {
-            displayMsg(Resources.GetString(Resource.String.ar_label_txt_success) + " " + o.transactionJson.recipientRS + " " + Resources.GetString(Resource.String.ar_label_txt_success1));
+            displayMsg(Resources.GetString(Resource.String.ar_label_txt_success) + " " + o.transactionJson?.recipientRS + " " + Resources.GetString(Resource.String.ar_label_txt_success1));
             txtToAccountNo.Text = "";
             txtTransferAmount.Text = "";
 
@@ -219,7 +220,7 @@ namespace blockchain
 
         private void DisplayTransfer(TransferAssetResult o, string assetName)
         {
-            displayMsg(Resources.GetString(Resource.String.ar_label_txt_success) + " " + o.transactionJSON.recipientRS + " " + Resources.GetString(Resource.String.ar_label_txt_success1));
+            displayMsg(Resources.GetString(Resource.String.ar_label_txt_success) + " " + o.transactionJSON?.recipientRS + " " + Resources.GetString(Resource.String.ar_label_txt_success1));
             txtToAccountNo.Text = "";
             txtTransferAmount.Text = "";
 

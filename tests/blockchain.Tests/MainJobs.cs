@@ -108,6 +108,13 @@ namespace blockchain.Tests
             Assert.Contains("txtAmount TextView \"12.5\"", detail);
             Assert.Equal(10000 - 12.5m - 1, await Holding(Alice, "NXT"));
             Assert.Equal(10012.5m, await Holding(Bob, "NXT"));
+
+            w.Device.Back();
+            w.Device.Type("txtBalanceNQT", ""); // as before the balance has loaded
+            w.Device.Type("txtToAccountNo", Bob);
+            w.Device.Type("txtTransferAmount", "1");
+            w.Device.Click("btn_transfer");
+            Assert.Contains("toast: Not enough balance", w.Screen());
         }
 
         [Theory]
