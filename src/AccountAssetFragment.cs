@@ -76,11 +76,17 @@ namespace blockchain
 
 					recyclerView.SetAdapter(new SimpleStringRecyclerViewAdapter(this.Activity, _trans));
 					
-					_main.progressUpdate(100);
-					_main.progressUpdate(false);
 				}
+				_main.progressUpdate(100);
+				_main.progressUpdate(false);
 			}
-			catch (Exception) { }
+			catch (Exception)
+			{
+				_main.progressUpdate(false);
+				Toast toast = Toast.MakeText(this.Activity, Resources.GetText(Resource.String.networkNotFound), ToastLength.Long);
+				toast.SetGravity(GravityFlags.Top, 0, 0);
+				toast.Show();
+			}
 		}
 
 		async Task<Dictionary<String, AccountAsset>> loadTransaction(String accountNo)

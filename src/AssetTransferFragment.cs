@@ -97,7 +97,14 @@ namespace blockchain
         {
             money oMoney = new money();
 
-            _assetBalance = _assetBalance = await oMoney.getAssetBalance(_ClearText_AcctNo);
+            try
+            {
+                _assetBalance = _assetBalance = await oMoney.getAssetBalance(_ClearText_AcctNo);
+            }
+            catch (Exception)
+            {
+                _assetBalance = new Dictionary<string, AccountAsset>();
+            }
 
             if (_assetBalance.Count > 0)
             {

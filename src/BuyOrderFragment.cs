@@ -136,7 +136,13 @@ namespace blockchain
 		private async Task LoadAssetBalance()
 		{
 			money moneytran = new money();
-			_assetBalance = await moneytran.getAssetBalance(_ClearText_AcctNo);
+			try
+			{
+				_assetBalance = await moneytran.getAssetBalance(_ClearText_AcctNo);
+			}
+			catch (System.Exception) {
+				_assetBalance = new Dictionary<string, AccountAsset>();
+			}
 
             if (_assetBalance.Count > 0)
 			{

@@ -129,7 +129,15 @@ namespace blockchain
             {
                 //set account no
                 money mon = new money();
-                accountDTO account = await mon.getAccountId(txtLinkAccountSecretPhrase.Text.Trim());
+                accountDTO account;
+                try
+                {
+                    account = await mon.getAccountId(txtLinkAccountSecretPhrase.Text.Trim());
+                }
+                catch (Exception)
+                {
+                    account = new accountDTO { accountRS = "Error", description = Resources.GetText(Resource.String.networkNotFound) };
+                }
 
                 if (account.accountRS == txtLinkAccountAccountNo.Text)
                 {
@@ -179,7 +187,15 @@ namespace blockchain
                 {
                     //set account no
                     money mon = new money();
-                    accountDTO account = await mon.getAccountId(txtLinkAccountSecretPhrase.Text);
+                    accountDTO account;
+                    try
+                    {
+                        account = await mon.getAccountId(txtLinkAccountSecretPhrase.Text);
+                    }
+                    catch (Exception)
+                    {
+                        account = new accountDTO { accountRS = "Error" };
+                    }
 
                     if (account.accountRS != "")
                     {

@@ -66,6 +66,9 @@ namespace blockchain
             }
             catch (Exception)
             {
+                Toast toast = Toast.MakeText(this, Resources.GetText(Resource.String.networkNotFound), ToastLength.Short);
+                toast.SetGravity(GravityFlags.Top, 0, 0);
+                toast.Show();
                 blockChainTransactionDTO transactions = new blockChainTransactionDTO();
                 return transactions;
             }

@@ -95,7 +95,10 @@ namespace blockchain
 				return  o;
 			}
 			catch (System.Exception) {
-				return new Askorder();
+				Toast toast = Toast.MakeText(this, Resources.GetText(Resource.String.networkNotFound), ToastLength.Long);
+				toast.SetGravity(GravityFlags.Top, 0, 0);
+				toast.Show();
+				return new Askorder { askOrders = new exgOrder[0] };
 			}
 
 		}
@@ -110,7 +113,10 @@ namespace blockchain
 				return o ;
 			}
 			catch (System.Exception) {
-				return new Bidorder();
+				Toast toast = Toast.MakeText(this, Resources.GetText(Resource.String.networkNotFound), ToastLength.Long);
+				toast.SetGravity(GravityFlags.Top, 0, 0);
+				toast.Show();
+				return new Bidorder { bidOrders = new exgOrder[0] };
 			}
 		}		
 

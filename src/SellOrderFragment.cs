@@ -130,7 +130,14 @@ namespace blockchain
         private async Task LoadAssetBalance()
         {
             var ep = new money();
-            _assetBalance = await ep.getAssetBalance(_ClearText_AcctNo);
+            try
+            {
+                _assetBalance = await ep.getAssetBalance(_ClearText_AcctNo);
+            }
+            catch (Exception)
+            {
+                _assetBalance = new Dictionary<string, AccountAsset>();
+            }
             if (_assetBalance.Count > 0)
             {
                 List<string> assetList = new List<string>();

@@ -69,7 +69,15 @@ namespace blockchain
         async System.Threading.Tasks.Task LoadAssetBalance()
         {
             var oMoney = new money();
-            _assetBalance = await oMoney.getAssetBalance(_ClearText_AcctNo);
+            try
+            {
+                _assetBalance = await oMoney.getAssetBalance(_ClearText_AcctNo);
+            }
+            catch (Exception)
+            {
+                _assetBalance = new Dictionary<string, AccountAsset>();
+                displayMsg(Resources.GetText(Resource.String.BadConnection));
+            }
             if (_assetBalance.Count > 0)
             {
                 List<string> assets = new List<string>();

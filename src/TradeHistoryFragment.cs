@@ -73,6 +73,9 @@ namespace blockchain
             catch (Exception ex)
             {
                 _main.progressUpdate(false);
+                Toast toast = Toast.MakeText(this.Activity, Resources.GetText(Resource.String.networkNotFound), ToastLength.Long);
+                toast.SetGravity(GravityFlags.Top, 0, 0);
+                toast.Show();
             }
         }
 

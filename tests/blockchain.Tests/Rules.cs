@@ -148,5 +148,41 @@ namespace blockchain.Tests
             Assert.Contains("[MainActivity]", s);
             Assert.Contains("toast: " + toast, s);
         }
+
+        // the node out of reach: the screen says so and the app goes on
+        [Theory]
+        [InlineData("btnAccountAsset", "Network not found. Please check your connection")]
+        [InlineData("btnAssetTransfer", "Unable to get the balance")]
+        [InlineData("btnSingleAssetTransfer", "Cannot reach the network. Please check your connection")]
+        [InlineData("btnBuyOrder", "Network not found. Please check your connection")]
+        [InlineData("btnSellOrder", "Cannot reach the network. Please check your connection")]
+        public void NodeUnreachable_ScreenSaysSo(string screen, string toast)
+        {
+            using var w = Linked();
+            w.Node.Dispose();
+            w.Device.Click(screen);
+            string s = w.Screen();
+            Assert.Contains("[MainActivity]", s);
+            Assert.Matches(@"progressBar ProgressBar \d+% \(gone\)", s);
+            Assert.Contains("toast: " + toast, s);
+        }
+
+        [Fact]
+        public void NodeUnreachable_LinkAndCreateSaySo()
+        {
+            using var w = new Wallet();
+            w.Launch();
+            w.SetupPin(Pin, Pin);
+            w.Node.Dispose();
+            w.Link(Alice, AlicePhrase);
+            Assert.Contains("toast: Network not found. Please check your connection", w.Screen());
+            w.Device.Click("btn_LinkAccountCreateNew");
+            w.Device.Type("txt_LinkAccountSecretPhrase", AlicePhrase);
+            w.Device.Type("txt_ConfirmAcct_secretPhrase", AlicePhrase);
+            w.Device.Click("btn_ConfirmSecretPhrase");
+            string s = w.Screen();
+            Assert.Contains("[LinkAccountActivity]", s);
+            Assert.Contains("toast: The account could not be created", s);
+        }
     }
 }
