@@ -139,7 +139,7 @@ namespace blockchain
                     account = new accountDTO { accountRS = "Error", description = Resources.GetText(Resource.String.networkNotFound) };
                 }
 
-                if (account.accountRS == txtLinkAccountAccountNo.Text)
+                if (account.accountRS == txtLinkAccountAccountNo.Text.Trim())
                 {
                     textViewIntro.Text = Resources.GetText(Resource.String.importedtext);
 
@@ -179,7 +179,7 @@ namespace blockchain
 
             //Perform Save Action
             const string PIN_SURFIX = "IL0v3V00n~";
-            var secretPhrase = txtLinkAccountSecretPhrase.Text;
+            var secretPhrase = txtLinkAccountSecretPhrase.Text.Trim();
             var confirmSecretPhrase = txt_ConfirmAcct_secretPhrase.Text;
             if (validateSecretPhrase(txtLinkAccountSecretPhrase.Text))
             {
@@ -190,7 +190,7 @@ namespace blockchain
                     accountDTO account;
                     try
                     {
-                        account = await mon.getAccountId(txtLinkAccountSecretPhrase.Text);
+                        account = await mon.getAccountId(secretPhrase);
                     }
                     catch (Exception)
                     {
@@ -208,7 +208,7 @@ namespace blockchain
                         else
                         {
                             _linkAccountAccountNo = account.accountRS;
-                            _linkAccountSecretPhrase = txtLinkAccountSecretPhrase.Text;
+                            _linkAccountSecretPhrase = secretPhrase;
                             //add pin layer safety
 
 
@@ -216,12 +216,12 @@ namespace blockchain
 
                             apphelper.saveset(SHA_PIN_SET, shaPin);
 
-                            var encryptedSecretPhrase = security.getEncryptedSecredPhrase(txtLinkAccountSecretPhrase.Text, _ClearText_Pin);
+                            var encryptedSecretPhrase = security.getEncryptedSecredPhrase(secretPhrase, _ClearText_Pin);
                             apphelper.saveset(SECRET_PHRASE_SET, encryptedSecretPhrase);
                             var encryptedAcctNo = security.getEncryptedAcctNo(account.accountRS, _ClearText_Pin);
                             apphelper.saveset(ACCOUNT_NO_SET, encryptedAcctNo);
 
-                            displayNewAccount(account.accountRS, _ClearText_Pin, txtLinkAccountSecretPhrase.Text);
+                            displayNewAccount(account.accountRS, _ClearText_Pin, secretPhrase);
                         }
                     }
 

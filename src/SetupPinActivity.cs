@@ -27,7 +27,7 @@ namespace blockchain
             Button btnOk = FindViewById<Button>(Resource.Id.btnOk);
             btnOk.Click += delegate (Object e, EventArgs h)
             {
-                validatePin(txtNewPin.Text, txtConfirmNewPin.Text);
+                validatePin(txtNewPin.Text.Trim(), txtConfirmNewPin.Text.Trim());
             };
         }
 

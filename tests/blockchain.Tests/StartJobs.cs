@@ -63,6 +63,7 @@ namespace blockchain.Tests
             w.Device.Click("btn_ConfirmSecretPhrase");
             Assert.Contains("toast: Secret phrases do not match", w.Screen());
 
+            w.Device.Type("txt_LinkAccountSecretPhrase", phrase + " "); // a space typed after it is no part of it
             w.Device.Type("txt_ConfirmAcct_secretPhrase", phrase);
             w.Device.Click("btn_ConfirmSecretPhrase");
             string account = (await new money().getAccountId(phrase)).accountRS;
