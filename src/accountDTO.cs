@@ -36,13 +36,20 @@ namespace blockchain
             string result = "";
             try
             {
-                result = String.Format("{{\"account\":\"{0}\",\"accountRS\":\"{1}\",\"name\":\"{2}\",\"description\":\"{3}\",\"publicKey\":\"{4}\",\"unconfirmedBalanceNQT\":\"{5}\",\"forgedBalanceNQT\":\"{6}\",\"balanceNQT\":\"{7}\",\"requestProcessingTime\":\"{8}\"}}", account, accountRS, name, description, publicKey, unconfirmedBalanceNQT, forgedBalanceNQT, balanceNQT, requestProcessingTime);
+                result = String.Format("{{\"account\":\"{0}\",\"accountRS\":\"{1}\",\"name\":\"{2}\",\"description\":\"{3}\",\"publicKey\":\"{4}\",\"unconfirmedBalanceNQT\":\"{5}\",\"forgedBalanceNQT\":\"{6}\",\"balanceNQT\":\"{7}\",\"requestProcessingTime\":\"{8}\"}}", esc(account), esc(accountRS), esc(name), esc(description), esc(publicKey), esc(unconfirmedBalanceNQT), esc(forgedBalanceNQT), esc(balanceNQT), esc(requestProcessingTime));
             }
             catch (Exception)
             {
                 result = "";
             }
             return result;
+        }
+
+        private static String esc(String value)
+        {
+            //the value as it stands between quotes in JSON
+            String quoted = JsonConvert.ToString(value ?? "");
+            return quoted.Substring(1, quoted.Length - 2);
         }
     }
 }
