@@ -61,8 +61,7 @@ namespace blockchain
                 _main.progressUpdate(30);
 
                 money _money = new money();
-                AssetTypeDTO _assetType = new AssetTypeDTO();
-                _assetType = await _money.getAssetList();
+                AssetTypeDTO _assetType = await _money.getAssetList();
                 _main.progressUpdate(60);
 
                 fillAssetName(_assetType);

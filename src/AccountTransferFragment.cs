@@ -76,7 +76,7 @@ namespace blockchain
             {
                 money oMoney = new money();
 
-                accountDTO obj = (accountDTO)await oMoney.getBalance(_ClearText_AcctNo);
+                accountDTO obj = await oMoney.getBalance(_ClearText_AcctNo);
                 string balance = displayHelper.nqtToUnit(obj.balanceNQT);
                 Activity.RunOnUiThread(() =>
                 {
@@ -101,7 +101,7 @@ namespace blockchain
             try
             {
                 money oMoney = new money();
-                account = (accountDTO)await oMoney.getBalance(accountNo);
+                account = await oMoney.getBalance(accountNo);
                 if (account.accountRS == "Error")
                 {
                     return "False";
@@ -240,7 +240,7 @@ namespace blockchain
             try
             {
                  
-                oAccountDTO = (accountDTO)await oMoney.getAccount(toAccountNo);
+                oAccountDTO = await oMoney.getAccount(toAccountNo);
             }
             catch (Exception)
             {
@@ -277,7 +277,7 @@ namespace blockchain
                 {
                     sendMoneyDTO oResult = await MakeTransfer(_RecipientPublicKey,txtToAccountNo.Text.Trim(), setting.transfer_fees, txtTransferAmount.Text.Trim(), _ClearText_SecretPhrase);
 
-                    if (!String.IsNullOrEmpty(((sendMoneyDTO)oResult).errorDescription))
+                    if (!String.IsNullOrEmpty(oResult.errorDescription))
                     {
                         displayMsg(oResult.errorDescription);
                         return;

@@ -99,7 +99,7 @@ namespace blockchain
 
             try
             {
-                _assetBalance = _assetBalance = await oMoney.getAssetBalance(_ClearText_AcctNo);
+                _assetBalance = await oMoney.getAssetBalance(_ClearText_AcctNo);
             }
             catch (Exception)
             {
@@ -127,7 +127,7 @@ namespace blockchain
             {
                 money oMoney = new money();
 
-                accountDTO obj = (accountDTO)await oMoney.getBalance(_ClearText_AcctNo);
+                accountDTO obj = await oMoney.getBalance(_ClearText_AcctNo);
                 string balance = displayHelper.nqtToUnit(obj.balanceNQT);
                 Activity.RunOnUiThread(() =>
                 {
@@ -148,7 +148,7 @@ namespace blockchain
             try
             {
                 money oMoney = new money();
-                oAccountdto = (accountDTO)await oMoney.getAccount(accountNo);
+                oAccountdto = await oMoney.getAccount(accountNo);
                 if (oAccountdto.accountRS == "Error")
                 {
                     return "False";
@@ -314,7 +314,7 @@ namespace blockchain
             try
             {
 
-                oAccountDTO = (accountDTO)await oMoney.getAccount(toAccountNo);
+                oAccountDTO = await oMoney.getAccount(toAccountNo);
             }
             catch (Exception)
             {
@@ -348,7 +348,7 @@ namespace blockchain
             try
             {
 
-                oAccountDTO = (accountDTO)await oMoney.getAccount(toAccountNo);
+                oAccountDTO = await oMoney.getAccount(toAccountNo);
             }
             catch (Exception)
             {
@@ -387,7 +387,7 @@ namespace blockchain
                     {
                         sendMoneyDTO oResult = await MakeTransfer(_RecipientPublicKey, txtToAccountNo.Text.Trim(), setting.transfer_fees, txtTransferAmount.Text.Trim(), _ClearText_SecretPhrase);
 
-                        if (!String.IsNullOrEmpty(((sendMoneyDTO)oResult).errorDescription))
+                        if (!String.IsNullOrEmpty(oResult.errorDescription))
                         {
                             displayMsg(oResult.errorDescription);
                             return;

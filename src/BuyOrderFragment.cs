@@ -171,7 +171,7 @@ namespace blockchain
 			{
 				//display balance in NQT
 				money moneytran = new money();
-				accountDTO v = (await moneytran.getBalance(_ClearText_AcctNo) as accountDTO);
+				accountDTO v = await moneytran.getBalance(_ClearText_AcctNo);
 
 				string balance = displayHelper.nqtToUnit(v.balanceNQT);
 				
@@ -191,7 +191,7 @@ namespace blockchain
 				
 				money moneytran = new money();
 				string bestPrice = "0";
-				var askOrder = (await moneytran.getAskOrder(_assetNumber) as Askorder);
+				var askOrder = await moneytran.getAskOrder(_assetNumber);
 				if (askOrder.askOrders.Length > 0)
 				{
 					bestPrice = displayHelper.UnitToPrice(askOrder.askOrders[0].priceNQT,_decimals);		
@@ -212,7 +212,7 @@ namespace blockchain
 			try
 			{
 				money moneytran = new money();
-				accountdto = (await moneytran.getAccount(accountNo) as accountDTO);				
+				accountdto = await moneytran.getAccount(accountNo);				
 				if (accountdto.accountRS == "Error")
 				{
 					return "False";
@@ -318,8 +318,7 @@ namespace blockchain
 			BidOrderTransactionDTO bidOrderdto = new BidOrderTransactionDTO();
 			try
 			{
-				var o = (await moneytran.placeBidOrder(assetNumber, quantityQNT, priceNQT, decimals, secretPhrase) as BidOrderTransactionDTO);			
-				bidOrderdto = o ;
+				bidOrderdto = await moneytran.placeBidOrder(assetNumber, quantityQNT, priceNQT, decimals, secretPhrase);
 			}
 			catch (System.Exception) {
 				bidOrderdto.errorDescription = Resources.GetText(Resource.String.processError);

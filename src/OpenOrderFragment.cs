@@ -64,8 +64,7 @@ namespace blockchain
 
 				_main.progressUpdate(30);
 				money m = new money();
-				AssetTypeDTO asset = new AssetTypeDTO();
-				 asset = await m.getAssetList();
+				AssetTypeDTO asset = await m.getAssetList();
 
 				_main.progressUpdate(60);
 				fillAssetName( asset);

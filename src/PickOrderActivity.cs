@@ -52,8 +52,7 @@ namespace blockchain
 		{
 			if (_orderType == "sell")
 			{
-				Askorder trans = new Askorder();		
-				trans = await loadAskOrderTransaction();
+				Askorder trans = await loadAskOrderTransaction();
 				ListView listview = this.FindViewById<ListView>(Resource.Id.activequestionslist);
 				var adapter = new TradeListDataAdapter(this, trans.askOrders, _decimals);
 				listview.Adapter = adapter;
@@ -68,8 +67,7 @@ namespace blockchain
 			}
 			else
 			{
-				Bidorder trans = new Bidorder();		
-				trans = await loadBidOrderTransaction();
+				Bidorder trans = await loadBidOrderTransaction();
 				ListView listview = this.FindViewById<ListView>(Resource.Id.activequestionslist);
 				var adapter = new TradeListDataAdapter(this, trans.bidOrders, _decimals);
 				listview.Adapter = adapter;
@@ -91,8 +89,7 @@ namespace blockchain
 			{					
 				money moneytran = new money();
 	
-				var o = (await moneytran.getAskOrder(_assetNumber) as Askorder);							
-				return  o;
+				return await moneytran.getAskOrder(_assetNumber);
 			}
 			catch (System.Exception) {
 				Toast toast = Toast.MakeText(this, Resources.GetText(Resource.String.networkNotFound), ToastLength.Long);
@@ -109,8 +106,7 @@ namespace blockchain
 			{					
 				money moneytran = new money();
 	
-				var o = (await moneytran.getBidOrder(_assetNumber) as Bidorder);			
-				return o ;
+				return await moneytran.getBidOrder(_assetNumber);
 			}
 			catch (System.Exception) {
 				Toast toast = Toast.MakeText(this, Resources.GetText(Resource.String.networkNotFound), ToastLength.Long);

@@ -148,7 +148,7 @@ namespace blockchain
                         assetList.Add(asset.assetName);
                     }
                 }
-                var  assetAdapter = new ArrayAdapter(this.Context, Resource.Layout.my_spinner_textview, (System.Collections.IList)assetList);
+                var  assetAdapter = new ArrayAdapter(this.Context, Resource.Layout.my_spinner_textview, assetList);
                 spinnerAssetType.Adapter = assetAdapter;
                 int pos = assetAdapter.GetPosition(setting.default_asset);
                 spinnerAssetType.SetSelection(pos);
@@ -159,9 +159,7 @@ namespace blockchain
             try
             {
                 var ep = new money();
-                var response = await ep.getBalance(_ClearText_AcctNo);
-
-                var m = (accountDTO)response;
+                accountDTO m = await ep.getBalance(_ClearText_AcctNo);
                 string balance = displayHelper.nqtToUnit(m.balanceNQT);
                 Activity.RunOnUiThread(() =>
                 {
@@ -181,8 +179,7 @@ namespace blockchain
             {
                 var ep = new money();
                 string bestPrice = "0";
-                var response = await ep.getBidOrder(_assetNumber);
-                Bidorder bidOrderdto = (Bidorder)response;
+                Bidorder bidOrderdto = await ep.getBidOrder(_assetNumber);
                 if (bidOrderdto.bidOrders.Length > 0)
                     bestPrice = displayHelper.UnitToPrice(bidOrderdto.bidOrders[0].priceNQT, _decimals);
                 Activity.RunOnUiThread(() =>
@@ -202,9 +199,7 @@ namespace blockchain
             try
             {
                 var ep = new money();
-                var response = await ep.getAccount(accountNo);
-
-                accountdto = (accountDTO)response;
+                accountdto = await ep.getAccount(accountNo);
                 if (accountdto.accountRS == "Error")
                 {
                     return "False";
@@ -314,9 +309,7 @@ namespace blockchain
             AskOrderTransactionDTO askOrderdto = new AskOrderTransactionDTO();
             try
             {
-                var response = await money.placeAskOrder(assetNumber, quantityQNT, priceNQT,decimals,secretPhrase);
-
-                askOrderdto = (AskOrderTransactionDTO)response;
+                askOrderdto = await money.placeAskOrder(assetNumber, quantityQNT, priceNQT,decimals,secretPhrase);
             }
             catch (Exception ex)
             {
@@ -340,7 +333,7 @@ namespace blockchain
                     }
                     string assetNumber = _assetBalance[spinnerAssetType.SelectedItem.ToString()].asset;
                     string decimals = _assetBalance[spinnerAssetType.SelectedItem.ToString()].decimals.ToString();
-                    AskOrderTransactionDTO transferDTO = await PlaceAskOrder(assetNumber, txtQuantity.Text, txtPrice.Text,decimals.ToString(), _ClearText_SecretPhrase);
+                    AskOrderTransactionDTO transferDTO = await PlaceAskOrder(assetNumber, txtQuantity.Text, txtPrice.Text,decimals, _ClearText_SecretPhrase);
                     if (!string.IsNullOrEmpty(transferDTO.errorDescription))
                     {
                         displayMsg(transferDTO.errorDescription);

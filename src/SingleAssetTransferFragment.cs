@@ -269,8 +269,7 @@ namespace blockchain
 
             try
             {
-                sendMoneyDTO sendMoneyResult = await oMoney.transfer(toPublicKey, toAccountNo, fee, toAmount, secretPhrase);
-                sendMoney = sendMoneyResult;
+                sendMoney = await oMoney.transfer(toPublicKey, toAccountNo, fee, toAmount, secretPhrase);
 
             }
             catch (Exception ex)
@@ -298,8 +297,7 @@ namespace blockchain
 
             try
             {
-                TransferAssetResult sendAssetResult = await oMoney.transferAsset(_ClearText_AcctNo, secretPhrase, toAccountNo, toPublicKey, asset, assetName, quantity, _decimals);
-                sendAsset = sendAssetResult;
+                sendAsset = await oMoney.transferAsset(_ClearText_AcctNo, secretPhrase, toAccountNo, toPublicKey, asset, assetName, quantity, _decimals);
             }
             catch (Exception ex)
             {

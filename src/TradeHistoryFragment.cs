@@ -57,8 +57,7 @@ namespace blockchain
                 _trans = await loadTransaction(_ClearText_AcctNo);
                 _main.progressUpdate(30);
                 var oMoney = new money();
-                AssetTypeDTO asset = new AssetTypeDTO();
-                asset = await oMoney.getAssetList();
+                AssetTypeDTO asset = await oMoney.getAssetList();
                 _main.progressUpdate(60);
                 fillAssetName(asset, _ClearText_AcctNo);
 
@@ -141,20 +140,20 @@ namespace blockchain
                 var trans = holder as ViewHolder;
 
                 trans.AssetName.Text = values[position].assetName;
-                trans.TransDate.Text = (String)parent.GetText(Resource.String.date) + " : " + displayHelper.unixToDate(Convert.ToString(values[position].timestamp));
+                trans.TransDate.Text = parent.GetText(Resource.String.date) + " : " + displayHelper.unixToDate(Convert.ToString(values[position].timestamp));
                 if (values[position].tradeType == "buy")
                 {
-                    trans.TradeType.Text = (String)parent.GetText(Resource.String.trade_type) + " : " + (String)parent.GetText(Resource.String.buy);
+                    trans.TradeType.Text = parent.GetText(Resource.String.trade_type) + " : " + parent.GetText(Resource.String.buy);
                 }
                 else
                 {
-                    trans.TradeType.Text = (String)parent.GetText(Resource.String.trade_type) + " : " + (String)parent.GetText(Resource.String.sell);
+                    trans.TradeType.Text = parent.GetText(Resource.String.trade_type) + " : " + parent.GetText(Resource.String.sell);
                 }
-                trans.BuyerAccountRS.Text = (String)parent.GetText(Resource.String.buyer_account_rs) + " : " + values[position].buyerRS;
-                trans.SellerAccountRS.Text = (String)parent.GetText(Resource.String.seller_account_rs) + " : " + values[position].sellerRS;
-                trans.Quantity.Text = (String)parent.GetText(Resource.String.quantity) + " : " + displayHelper.qntToUnit(values[position].quantityQNT, values[position].decimals);
-                trans.PriceNQT.Text = (String)parent.GetText(Resource.String.unitPrice) + " : " + displayHelper.UnitToPrice(values[position].priceNQT, values[position].decimals);
-                trans.TotalAmt.Text = (String)parent.GetText(Resource.String.totalPrice) + " : " + displayHelper.nqtToUnit((Convert.ToInt64(values[position].priceNQT) * Convert.ToInt64(values[position].quantityQNT)).ToString());  
+                trans.BuyerAccountRS.Text = parent.GetText(Resource.String.buyer_account_rs) + " : " + values[position].buyerRS;
+                trans.SellerAccountRS.Text = parent.GetText(Resource.String.seller_account_rs) + " : " + values[position].sellerRS;
+                trans.Quantity.Text = parent.GetText(Resource.String.quantity) + " : " + displayHelper.qntToUnit(values[position].quantityQNT, values[position].decimals);
+                trans.PriceNQT.Text = parent.GetText(Resource.String.unitPrice) + " : " + displayHelper.UnitToPrice(values[position].priceNQT, values[position].decimals);
+                trans.TotalAmt.Text = parent.GetText(Resource.String.totalPrice) + " : " + displayHelper.nqtToUnit((Convert.ToInt64(values[position].priceNQT) * Convert.ToInt64(values[position].quantityQNT)).ToString());  
 
             }
 

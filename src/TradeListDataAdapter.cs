@@ -53,9 +53,6 @@ namespace blockchain
 				
                 TextView txtdefaultCurr = row.FindViewById<TextView>(Resource.Id.defaultCurr);
                 
-                Int64 priceNQT = Convert.ToInt64(DataList[position].priceNQT);
-                Int64 quantityQNT = Convert.ToInt64(DataList[position].quantityQNT);
-                
                 txtdefaultCurr.Text = displayHelper.UnitToPrice(DataList[position].priceNQT, Convert.ToInt16(_decimals));
                 
                 TextView txttotalamt = row.FindViewById<TextView>(Resource.Id.totalpaid);
