@@ -271,7 +271,7 @@ namespace blockchain
             base.OnActivityResult(requestCode, resultCode, data);
 
             // Check which request we're responding to
-            if ((requestCode == VALIDATE_PIN) && (resultCode == -1))
+            if ((requestCode == VALIDATE_PIN) && (resultCode == (int)Result.Ok))
             {
                 if ((data.GetStringExtra("pin") == _ClearText_Pin))
                 {
@@ -291,7 +291,7 @@ namespace blockchain
 
             }
 
-            if ((requestCode == SCAN_ACCOUNT_NO) && (resultCode == -1))
+            if ((requestCode == SCAN_ACCOUNT_NO) && (resultCode == (int)Result.Ok))
             {
                 string accountNo = data.GetStringExtra("accountNo");
 

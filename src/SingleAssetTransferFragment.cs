@@ -310,7 +310,7 @@ namespace blockchain
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            if ((requestCode == VALIDATE_PIN) && resultCode == -1 && (data.GetStringExtra("pin") == _ClearText_Pin))
+            if ((requestCode == VALIDATE_PIN) && resultCode == (int)Result.Ok && (data.GetStringExtra("pin") == _ClearText_Pin))
             {
                 string assetId = _assetBalance[setting.default_asset].asset;
                 TransferAssetResult sendAsset = await MakeAssetTransfer(_RecipientPublicKey, txtToAccountNo.Text.Trim(), setting.transfer_fees, txtTransferAmount.Text, _ClearText_SecretPhrase, assetId, setting.default_asset);
@@ -324,7 +324,7 @@ namespace blockchain
 
             }
 
-            if (requestCode == SCAN_ACCOUNT_NO && resultCode == -1)
+            if (requestCode == SCAN_ACCOUNT_NO && resultCode == (int)Result.Ok)
             {
                 var accountNo = data.GetStringExtra("accountNo");
                 txtToAccountNo.Text = accountNo;

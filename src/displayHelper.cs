@@ -27,7 +27,7 @@ namespace blockchain
 
         public static String UnitToPrice(String unit, int decimals)
         {
-            int power = 8 - decimals;
+            int power = setting.default_decimal - decimals;
             int value2 = Convert.ToInt32("1" + new String('0', power));
             double price = Convert.ToDouble(unit);
             if (price != 0)
