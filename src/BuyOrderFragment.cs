@@ -105,8 +105,8 @@ namespace blockchain
 			double price, quantity;
 			if (double.TryParse(txtPrice.Text, out price) && double.TryParse(txtQuantity.Text, out quantity))
 			{
-				Double dmount = price * quantity;
-				txtTotalAmount.Text = dmount.ToString();
+				Double amount = price * quantity;
+				txtTotalAmount.Text = amount.ToString();
 			}
 		}
 
@@ -146,15 +146,15 @@ namespace blockchain
 
             if (_assetBalance.Count > 0)
 			{
-				List<string> accountdto = new List<string>();
+				List<string> assetList = new List<string>();
 				foreach (AccountAsset a in _assetBalance.Values) {
 					if (a.assetName != setting.default_currency) 
 					{
-					    accountdto.Add(a.assetName); 
+					    assetList.Add(a.assetName); 
 					}
 				}
 				
-				var adapter = new ArrayAdapter<string>(this.Context, Resource.Layout.support_simple_spinner_dropdown_item, accountdto);
+				var adapter = new ArrayAdapter<string>(this.Context, Resource.Layout.support_simple_spinner_dropdown_item, assetList);
 				spinnerAssetType.Adapter = adapter;
 
 				

@@ -46,9 +46,9 @@ namespace blockchain
             _ClearText_SecretPhrase = Arguments.GetString("secretPhrase") ?? "";
             _defaultAsset = Arguments.GetString("defaultAsset") ?? "";
 
-            var ss = inflater.Inflate(Resource.Layout.account_transfer2, container, false).JavaCast<ScrollView>();
-            setupView(ss);
-            return ss;
+            var view = inflater.Inflate(Resource.Layout.account_transfer2, container, false).JavaCast<ScrollView>();
+            setupView(view);
+            return view;
 
         }
 

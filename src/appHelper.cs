@@ -21,14 +21,14 @@ namespace blockchain
             //fill result data into the list
             for (int i = 0; i < accountNoConfigs.Length; i++)
             {
-                accountConfigDTO accRec2 = new accountConfigDTO();
+                accountConfigDTO account = new accountConfigDTO();
                 if (!String.IsNullOrEmpty(accountNoConfigs[i]))
                 {
-                    accRec2.secretPhraseConfigName = secretPhraseConfigs[i];
-                    accRec2.accountNoConfigName = accountNoConfigs[i];
-                    accRec2.secretPhrase = security.getSecretPhrase(retrieveset(secretPhraseConfigs[i]), pin);
-                    accRec2.accountNo = security.getSecretPhrase(retrieveset(accountNoConfigs[i]), pin);
-                    accRec.Add(accountNoConfigs[i], accRec2);
+                    account.secretPhraseConfigName = secretPhraseConfigs[i];
+                    account.accountNoConfigName = accountNoConfigs[i];
+                    account.secretPhrase = security.getSecretPhrase(retrieveset(secretPhraseConfigs[i]), pin);
+                    account.accountNo = security.getSecretPhrase(retrieveset(accountNoConfigs[i]), pin);
+                    accRec.Add(accountNoConfigs[i], account);
                 }
             }
             return accRec;

@@ -28,10 +28,10 @@ namespace blockchain
         public static String UnitToPrice(String unit, int decimals)
         {
             int power = setting.default_decimal - decimals;
-            int value2 = Convert.ToInt32("1" + new String('0', power));
+            int divisor = Convert.ToInt32("1" + new String('0', power));
             double price = Convert.ToDouble(unit);
             if (price != 0)
-                price /= value2;
+                price /= divisor;
             else
                 price = 0;
             return Convert.ToString(price);
@@ -40,12 +40,12 @@ namespace blockchain
         public static String qntToUnit(String qty, int decimals)
         {
             int power = Convert.ToInt32("1" + new String('0', decimals));
-            double qty2 = Convert.ToDouble(qty);
-            if (qty2 != 0)
-                qty2 /= power;
+            double quantity = Convert.ToDouble(qty);
+            if (quantity != 0)
+                quantity /= power;
             else
-                qty2 = 0;
-            return Convert.ToString(qty2);
+                quantity = 0;
+            return Convert.ToString(quantity);
         }
 
         public static String unixToDate(String timestamp) //convert unix timestamp to epoch timestamp
