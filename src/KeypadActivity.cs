@@ -210,7 +210,6 @@ namespace blockchain
             {
                 _pin = _pin.Substring(0, _pin.Length - 1);
                 
-                EditText pinDisplay = FindViewById<EditText>(Resource.Id.pinTxt);
                 pinDisplay.Enabled = false;
                 pinDisplay.Text = _pin;
             }
@@ -218,7 +217,6 @@ namespace blockchain
 
         private void addPin(string pin)
         {
-            EditText pinDisplay = FindViewById<EditText>(Resource.Id.pinTxt);
             pinDisplay.Enabled = false;
             _pin = _pin + pin;
             

@@ -95,7 +95,6 @@ namespace blockchain
         private void btn_LinkAccountSave_Click(object sender, EventArgs e)
         {
             //Perform Save Action
-            const string PIN_SURFIX = "IL0v3V00n~";
 
             var shaPin = security.SHA512StringHash(PIN_SURFIX + _ClearText_Pin);
 
@@ -178,7 +177,6 @@ namespace blockchain
             txt_ConfirmAcct_secretPhrase = this.FindViewById<EditText>(Resource.Id.txt_ConfirmAcct_secretPhrase);
 
             //Perform Save Action
-            const string PIN_SURFIX = "IL0v3V00n~";
             var secretPhrase = txtLinkAccountSecretPhrase.Text.Trim();
             var confirmSecretPhrase = txt_ConfirmAcct_secretPhrase.Text;
             if (validateSecretPhrase(txtLinkAccountSecretPhrase.Text))
