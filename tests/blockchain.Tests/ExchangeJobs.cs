@@ -5,13 +5,13 @@ using static blockchain.Tests.Wallet;
 
 namespace blockchain.Tests
 {
-    // Jobs 14-17: buy and sell orders with a picked price, open orders and their cancelling, trade history.
+    // Buy and sell orders with a picked price, open orders and their cancelling, trade history.
     public class ExchangeJobs
     {
         const string Maker = "NXT-P437-DF72-FQM6-ADHWQ";
 
         [Fact]
-        public async Task Job14_BuyOrder_PickSellPrice()
+        public async Task BuyOrder_PickSellPrice()
         {
             using var w = Linked();
             w.Device.Click("btnBuyOrder");
@@ -44,7 +44,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public async Task Job15_SellOrder_PickBuyPrice()
+        public async Task SellOrder_PickBuyPrice()
         {
             using var w = Linked();
             w.Device.Click("btnSellOrder");
@@ -75,7 +75,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public async Task Job16_OpenOrders_DetailAndCancel()
+        public async Task OpenOrders_DetailAndCancel()
         {
             using var w = Linked();
             await new money().placeBidOrder(await AssetId("VOON"), "5", "0.5", "4", AlicePhrase);
@@ -94,7 +94,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public async Task Job17_TradeHistory_UnitPrice()
+        public async Task TradeHistory_UnitPrice()
         {
             using var w = Linked();
             await new money().placeBidOrder(await AssetId("GOLD"), "2", "120", "2", AlicePhrase);

@@ -4,11 +4,11 @@ using static blockchain.Tests.Wallet;
 
 namespace blockchain.Tests
 {
-    // Jobs 6-13: the main screen, balances, history, sending NXT and assets, scanning a recipient.
+    // The main screen, balances, history, sending NXT and assets, scanning a recipient.
     public class MainJobs
     {
         [Fact]
-        public void Job06_MainScreenNavigationAndProgress()
+        public void MainScreenNavigationAndProgress()
         {
             using var w = Linked();
             string s = w.Screen();
@@ -30,7 +30,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public async Task Job07_AssetBalances()
+        public async Task AssetBalances()
         {
             using var w = Linked();
             await new money().transferAsset(Bob, BobPhrase, Alice, null, await AssetId("GOLD"), "GOLD", "0.5", 2);
@@ -42,7 +42,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public async Task Job08_TransactionHistoryToDetail()
+        public async Task TransactionHistoryToDetail()
         {
             using var w = Linked();
             await new money().transfer(null, Bob, "1", "5", AlicePhrase);
@@ -59,7 +59,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public async Task Job09_ExpandableTransactionList()
+        public async Task ExpandableTransactionList()
         {
             using var w = Linked();
             var sent = await new money().transfer(null, Bob, "1", "2.5", AlicePhrase);
@@ -77,7 +77,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public async Task Job10_SendNxt()
+        public async Task SendNxt()
         {
             using var w = Linked();
             w.Device.Click("btnAccountTransfer");
@@ -120,7 +120,7 @@ namespace blockchain.Tests
         [Theory]
         [InlineData(0, "NXT", "3")]
         [InlineData(2, "GOLD", "2.5")]
-        public async Task Job11_SendAssetOrNxtViaSpinner(int position, string name, string amount)
+        public async Task SendAssetOrNxtViaSpinner(int position, string name, string amount)
         {
             using var w = Linked();
             decimal bobBefore = await Holding(Bob, name);
@@ -141,7 +141,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public async Task Job12_SendDefaultAsset()
+        public async Task SendDefaultAsset()
         {
             using var w = Linked();
             w.Device.Click("btnSingleAssetTransfer");
@@ -167,7 +167,7 @@ namespace blockchain.Tests
         [InlineData("btnAccountTransfer", "btnScanQr", "txtToAccountNo")]
         [InlineData("btnAssetTransfer", "btnScanQr", "txtToAccountNo")]
         [InlineData("btnSingleAssetTransfer", "btn_ScanQR", "RecipientNo")]
-        public void Job13_ScanRecipientCode(string screen, string scanButton, string recipient)
+        public void ScanRecipientCode(string screen, string scanButton, string recipient)
         {
             using var w = Linked();
             w.Device.Click(screen);

@@ -53,7 +53,7 @@ namespace blockchain.Tests
             int seconds = 3600;
             DateTime expected = new DateTime(2013, 11, 24, 12, 0, 0, DateTimeKind.Utc).AddSeconds(seconds).ToLocalTime();
             DateTime shown = DateTime.ParseExact(displayHelper.unixToDate(seconds.ToString()), "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-            Assert.InRange((expected - shown).TotalSeconds, 0, 1); // shown a second early, as the first commit does
+            Assert.InRange((expected - shown).TotalSeconds, 0, 1); // shown a second early: the offset runs an hour less a second ahead, and unixToDate takes the hour off
             Assert.Equal("", displayHelper.unixToDate(""));
         }
 

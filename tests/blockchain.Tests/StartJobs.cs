@@ -5,11 +5,11 @@ using static blockchain.Tests.Wallet;
 
 namespace blockchain.Tests
 {
-    // Jobs 1-5 and 18: first start, linking or creating the account, unlocking, the trial, the account settings.
+    // First start, linking or creating the account, unlocking, the trial, the account settings.
     public class StartJobs
     {
         [Fact]
-        public void Job01_FirstStart_SetsTrialAndPin()
+        public void FirstStart_SetsTrialAndPin()
         {
             using var w = new Wallet();
             w.Launch();
@@ -25,7 +25,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public void Job02_LinkExistingAccount()
+        public void LinkExistingAccount()
         {
             using var w = new Wallet();
             w.Launch();
@@ -47,7 +47,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public async Task Job03_CreateNewAccount()
+        public async Task CreateNewAccount()
         {
             const string phrase = "a brand new phrase that nobody has used before today";
             using var w = new Wallet();
@@ -78,7 +78,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public void Job04_UnlockOnLaterStart()
+        public void UnlockOnLaterStart()
         {
             using var w = Linked();
             w.Restart();
@@ -94,7 +94,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public void Job05_ExpiredTrial_UnpaidLocked_PaidOpens()
+        public void ExpiredTrial_UnpaidLocked_PaidOpens()
         {
             using var w = Linked();
             new appHelper().saveset("T3_1", ""); // no expiry date stored
@@ -114,7 +114,7 @@ namespace blockchain.Tests
         }
 
         [Fact]
-        public void Job18_AccountSettingRoundTrip()
+        public void AccountSettingRoundTrip()
         {
             using var w = Linked();
             var helper = new appHelper();
